@@ -1,10 +1,17 @@
 // Stand-in for the game program: it registers its own services, loads a mod, keeps the calendar,
-// the prototypes and the entities, and drives the simulation.
+// the prototypes and the entities, drives the simulation, opens inspectors, runs the UI update and
+// the UI clock, and prints the screen as text.
+using System.Globalization;
 using System.Reflection;
+using System.Text;
 using Mafi;
 using Mafi.Core;
 using Mafi.Core.Entities;
 using Mafi.Core.Simulation;
+using Mafi.Unity;
+using Mafi.Unity.Ui.Library.Inspectors;
+using UnityEngine;
+using UnityEngine.UIElements;
 
 namespace Stubs
 {
@@ -24,13 +31,17 @@ namespace Stubs
         private readonly Dictionary<Type, Type> m_registered = new();
         private readonly Dictionary<Type, object> m_instances = new();
         private readonly List<Entity> m_entities = new();
+        private InspectorBase m_inspector;
 
         public Calendar Calendar { get; } = new();
         public ProtosDb Protos { get; } = new();
+        public UiContext Ui { get; } = new();
 
         public Game()
         {
             m_instances[typeof(ICalendar)] = Calendar;
+            m_instances[typeof(UiContext)] = Ui;
+            Ui.Root.worldBound = new Rect(0, 0, 1920, 1080);
         }
 
         /// <summary>Registers what the mod's assembly marks [GlobalDependency], then lets the mod add its prototypes.</summary>
@@ -79,6 +90,56 @@ namespace Stubs
                 Calendar.Tick();
                 foreach (var entity in m_entities.OfType<IEntityWithSimUpdate>()) entity.SimUpdate();
             }
+        }
+
+        /// <summary>Opens the inspector that the mod registered for the entity's type.</summary>
+        public InspectorBase OpenInspector(Entity entity)
+        {
+            CloseInspector();
+            m_inspector = (InspectorBase)Resolve(typeof(BaseInspector<>).MakeGenericType(entity.GetType()));
+            m_inspector.Target = entity;
+            Ui.Root.Add(m_inspector.Window);
+            UiUpdate();
+            return m_inspector;
+        }
+
+        public void CloseInspector()
+        {
+            m_inspector?.Window.RemoveFromHierarchy();
+            if (m_inspector != null) m_inspector.Target = null;
+            m_inspector = null;
+        }
+
+        /// <summary>Calls the open inspector's observers.</summary>
+        public void UiUpdate() => m_inspector?.Syncers.ForEach(sync => sync());
+
+        public void AdvanceUiClock(long milliseconds) => UiClock.Shared.Advance(milliseconds);
+
+        /// <summary>The element and all below it, depth first.</summary>
+        public static IEnumerable<VisualElement> Tree(VisualElement element)
+            => element.Children().SelectMany(Tree).Prepend(element);
+
+        /// <summary>
+        /// The visible screen, one line an element: its kind, text or name, non-zero width and
+        /// height, tooltip, and userData where it is a string.
+        /// </summary>
+        public string RenderScreen()
+        {
+            var screen = new StringBuilder();
+            void Render(VisualElement element, int depth)
+            {
+                if (element.style.display == DisplayStyle.None) return;
+                screen.Append(' ', 2 * depth).Append(element.GetType().Name)
+                    .Append(element is Label label ? $" \"{label.text}\"" : element.name == null ? "" : " " + element.name);
+                if (element.style.width != 0) screen.Append(" w=").Append(element.style.width.ToString(CultureInfo.InvariantCulture));
+                if (element.style.height != 0) screen.Append(" h=").Append(element.style.height.ToString(CultureInfo.InvariantCulture));
+                if (element.tooltip != null) screen.Append($" tooltip=\"{element.tooltip}\"");
+                if (element.userData is string data) screen.Append($" [{data}]");
+                screen.AppendLine();
+                foreach (VisualElement child in element.Children()) Render(child, depth + 1);
+            }
+            Render(Ui.Root, 0);
+            return screen.ToString();
         }
     }
 }

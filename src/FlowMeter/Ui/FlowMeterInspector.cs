@@ -13,6 +13,7 @@ using Mafi.Core;
 using Mafi.Core.Products;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Label = Mafi.Unity.UiToolkit.Library.Label;
 
 using Mafi.Core.Syncers;
 

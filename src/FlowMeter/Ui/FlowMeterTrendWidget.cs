@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mafi.Collections;
 using UnityEngine;
 using UnityEngine.UIElements;
 
