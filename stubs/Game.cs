@@ -1,5 +1,5 @@
 // Stand-in for the game program: it registers its own services, loads a mod, keeps the calendar,
-// the prototypes and the entities, drives the simulation, opens inspectors, runs the UI update and
+// the prototypes, the entities and their views, drives the simulation and the frames, opens inspectors, runs the UI update and
 // the UI clock, and prints the screen as text.
 using System.Globalization;
 using System.Reflection;
@@ -9,6 +9,7 @@ using Mafi.Core;
 using Mafi.Core.Entities;
 using Mafi.Core.Simulation;
 using Mafi.Unity;
+using Mafi.Unity.Entities;
 using Mafi.Unity.Ui.Library.Inspectors;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -31,16 +32,20 @@ namespace Stubs
         private readonly Dictionary<Type, Type> m_registered = new();
         private readonly Dictionary<Type, object> m_instances = new();
         private readonly List<Entity> m_entities = new();
+        private readonly Dictionary<Entity, EntityMb> m_views = new();
         private InspectorBase m_inspector;
 
         public Calendar Calendar { get; } = new();
         public ProtosDb Protos { get; } = new();
         public UiContext Ui { get; } = new();
+        public ProtoModelFactory Models { get; } = new();
+        public IReadOnlyDictionary<Entity, EntityMb> Views => m_views;
 
         public Game()
         {
             m_instances[typeof(ICalendar)] = Calendar;
             m_instances[typeof(UiContext)] = Ui;
+            m_instances[typeof(ProtoModelFactory)] = Models;
             Ui.Root.worldBound = new Rect(0, 0, 1920, 1080);
         }
 
@@ -79,6 +84,11 @@ namespace Stubs
         {
             entity.Id = new EntityId(m_entities.Count + 1);
             m_entities.Add(entity);
+            Type factory = typeof(IEntityMbFactory<>).MakeGenericType(entity.GetType());
+            if (m_registered.ContainsKey(factory))
+            {
+                m_views[entity] = (EntityMb)factory.GetMethod("Create").Invoke(Resolve(factory), new object[] { entity });
+            }
             return entity;
         }
 
@@ -90,6 +100,12 @@ namespace Stubs
                 Calendar.Tick();
                 foreach (var entity in m_entities.OfType<IEntityWithSimUpdate>()) entity.SimUpdate();
             }
+        }
+
+        /// <summary>One frame: the views that have a render update get it.</summary>
+        public void RenderFrame(GameTime time)
+        {
+            foreach (var view in m_views.Values.OfType<IEntityMbWithRenderUpdate>()) view.RenderUpdate(time);
         }
 
         /// <summary>Opens the inspector that the mod registered for the entity's type.</summary>

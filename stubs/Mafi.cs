@@ -59,6 +59,9 @@ namespace Mafi.Core
         public ID Id { get; } = id;
     }
 
+    /// <summary>What a frame knows of the game's time.</summary>
+    public readonly record struct GameTime(bool IsGamePaused, int GameSpeedMult);
+
     public sealed class ProtosDb
     {
         private readonly Dictionary<Proto.ID, Proto> m_protos = new();

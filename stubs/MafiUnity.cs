@@ -1,5 +1,9 @@
 // Stand-in for the game's UI library: components that each wrap one UI Toolkit element, the
-// inspector base and the observers that the game's UI update calls.
+// inspector base and the observers that the game's UI update calls; and for its entity views:
+// the views that the game makes for entities, and the models they sit on.
+using Mafi.Core;
+using Mafi.Core.Entities.Static;
+using Mafi.Core.Entities.Static.Layout;
 using Mafi.Core.Syncers;
 using Mafi.Localization;
 using Mafi.Unity.Ui;
@@ -232,5 +236,55 @@ namespace Mafi.Unity.Ui.Library.Inspectors
             Window.Add(panel.Element);
             return panel;
         }
+    }
+}
+
+namespace Mafi.Unity.Entities
+{
+    public abstract class EntityMb : MonoBehaviour;
+
+    /// <summary>Registered by a mod; the game makes each entity's view through the one for its type.</summary>
+    public interface IEntityMbFactory<T>
+    {
+        EntityMb Create(T entity);
+    }
+
+    /// <summary>A view that the game updates every frame.</summary>
+    public interface IEntityMbWithRenderUpdate
+    {
+        void RenderUpdate(GameTime time);
+    }
+
+    public sealed class ProtoModelFactory
+    {
+        private readonly Dictionary<string, GameObject> m_prefabs = new();
+
+        /// <summary>The game's art: the prefab for a prototype's prefab path.</summary>
+        public void AddPrefab(string prefabPath, GameObject prefab) => m_prefabs[prefabPath] = prefab;
+
+        /// <summary>A copy of the prefab (its named objects and their component types), else a blank placeholder object.</summary>
+        public GameObject CreateModelFor<T>(T proto) where T : LayoutEntityProto
+            => m_prefabs.TryGetValue(proto.PrefabPath, out GameObject prefab) ? Copy(prefab) : new GameObject(proto.PrefabPath);
+
+        private static GameObject Copy(GameObject original)
+        {
+            var copy = new GameObject(original.name);
+            foreach (Component component in original.Components.Where(c => c is not Transform))
+            {
+                copy.Add((Component)Activator.CreateInstance(component.GetType()));
+            }
+            foreach (Transform child in original.transform.children) Copy(child.gameObject).transform.SetParent(copy.transform);
+            return copy;
+        }
+    }
+}
+
+namespace Mafi.Unity.Entities.Static
+{
+    public abstract class StaticEntityMb : EntityMb
+    {
+        public ILayoutEntity Entity { get; private set; }
+
+        public void Initialize(ILayoutEntity entity) => Entity = entity;
     }
 }

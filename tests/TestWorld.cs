@@ -3,6 +3,7 @@ using Calrero.FlowMeter.Core;
 using Mafi.Core.Entities.Static.Layout;
 using Mafi.Core.Products;
 using Stubs;
+using UnityEngine;
 
 // The calendar bridge and the UI clock are shared by all games.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,10 +18,13 @@ internal sealed class TestWorld
     public static readonly ProductProto Iron = new("IronOre", "Iron ore", "Assets/Products/IronOre.svg");
     public static readonly ProductProto Coal = new("Coal", "Coal", "Assets/Products/Coal.svg");
 
-    public TestWorld(IProductReceiver output)
+    /// <summary>Without a model for the meter's prefab path the game gives the view a blank placeholder.</summary>
+    public TestWorld(IProductReceiver output, GameObject model = null)
     {
         Game.LoadMod(new FlowMeterMod());
-        Meter = Game.Add(new FlowMeterEntity(Game.Protos.Get<LayoutEntityProto>(FlowMeterIds.Entities.FlowMeterFlat)));
+        var prototype = Game.Protos.Get<LayoutEntityProto>(FlowMeterIds.Entities.FlowMeterFlat);
+        if (model != null) Game.Models.AddPrefab(prototype.PrefabPath, model);
+        Meter = Game.Add(new FlowMeterEntity(prototype));
         Meter.Output = output;
     }
 
