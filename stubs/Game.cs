@@ -136,10 +136,10 @@ namespace Stubs
             => element.Children().SelectMany(Tree).Prepend(element);
 
         /// <summary>
-        /// The visible screen, one line an element: its kind, text or name, non-zero width and
+        /// The visible screen (or the part from an element), one line an element: its kind, text or name, non-zero width and
         /// height, tooltip, and userData where it is a string.
         /// </summary>
-        public string RenderScreen()
+        public string RenderScreen(VisualElement from = null)
         {
             var screen = new StringBuilder();
             void Render(VisualElement element, int depth)
@@ -154,7 +154,7 @@ namespace Stubs
                 screen.AppendLine();
                 foreach (VisualElement child in element.Children()) Render(child, depth + 1);
             }
-            Render(Ui.Root, 0);
+            Render(from ?? Ui.Root, 0);
             return screen.ToString();
         }
     }
