@@ -1,6 +1,6 @@
 // Stand-in for the game program: it registers its own services, loads a mod, keeps the calendar,
-// the prototypes, the entities and their views, drives the simulation and the frames, opens inspectors, runs the UI update and
-// the UI clock, and prints the screen as text.
+// the prototypes, the entities and their views, drives the simulation and the frames, opens
+// inspectors, runs the UI update and the UI clock, and prints the screen as text.
 using System.Globalization;
 using System.Reflection;
 using System.Text;
@@ -92,14 +92,11 @@ namespace Stubs
             return entity;
         }
 
-        /// <summary>Each tick advances the calendar first, then updates the entities.</summary>
-        public void Tick(int ticks = 1)
+        /// <summary>One tick: the calendar advances first, then the entities are updated.</summary>
+        public void Tick()
         {
-            for (int i = 0; i < ticks; i++)
-            {
-                Calendar.Tick();
-                foreach (var entity in m_entities.OfType<IEntityWithSimUpdate>()) entity.SimUpdate();
-            }
+            Calendar.Tick();
+            foreach (var entity in m_entities.OfType<IEntityWithSimUpdate>()) entity.SimUpdate();
         }
 
         /// <summary>One frame: the views that have a render update get it.</summary>
@@ -121,8 +118,9 @@ namespace Stubs
 
         public void CloseInspector()
         {
-            m_inspector?.Window.RemoveFromHierarchy();
-            if (m_inspector != null) m_inspector.Target = null;
+            if (m_inspector == null) return;
+            m_inspector.Window.RemoveFromHierarchy();
+            m_inspector.Target = null;
             m_inspector = null;
         }
 
@@ -136,8 +134,8 @@ namespace Stubs
             => element.Children().SelectMany(Tree).Prepend(element);
 
         /// <summary>
-        /// The visible screen (or the part from an element), one line an element: its kind, text or name, non-zero width and
-        /// height, tooltip, and userData where it is a string.
+        /// The visible screen (or the part from an element), one line an element: its kind, text or
+        /// name, non-zero width and height, tooltip, and userData where it is a string.
         /// </summary>
         public string RenderScreen(VisualElement from = null)
         {

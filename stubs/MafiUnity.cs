@@ -283,8 +283,7 @@ namespace Mafi.Unity.Entities.Static
 {
     public abstract class StaticEntityMb : EntityMb
     {
-        public ILayoutEntity Entity { get; private set; }
-
-        public void Initialize(ILayoutEntity entity) => Entity = entity;
+        /// <summary>Binds the view to its entity; the stand-in keeps nothing of it.</summary>
+        public void Initialize(ILayoutEntity entity) { }
     }
 }

@@ -4,11 +4,11 @@ namespace UnityEngine.UIElements
 {
     public enum FlexDirection { Column, Row }
     public enum Position { Relative, Absolute }
-    public enum Align { Auto, FlexStart, Center, FlexEnd, Stretch }
-    public enum Justify { FlexStart, Center, FlexEnd, SpaceBetween }
+    public enum Align { Auto, Center, FlexEnd, Stretch }
+    public enum Justify { FlexStart, SpaceBetween }
     public enum DisplayStyle { Flex, None }
-    public enum TimeUnit { Second, Millisecond }
-    public enum TrickleDown { NoTrickleDown, TrickleDown }
+    public enum TimeUnit { Millisecond }
+    public enum TrickleDown { NoTrickleDown }
 
     public readonly record struct TimeValue(float value, TimeUnit unit);
 
