@@ -169,12 +169,14 @@ namespace Calrero.FlowMeter.Ui {
             xAxisRow.style.marginTop = 4;
             // Matches the 45 px width of the y-axis frame, so the labels begin under the bar area.
             xAxisRow.style.marginLeft = 45; // Align right under the bar area
-            xAxisRow.style.paddingLeft = 10;
+            // 10 px plus one 33 px bar step (388 px of bar area, twelve 22 px bars), so the first
+            // label starts under the second bar.
+            xAxisRow.style.paddingLeft = 43;
             xAxisRow.style.paddingRight = 10;
 
-            // Seven labels spaced evenly under twelve bars mark every second period, from -12 up
-            // to the current one.
-            string[] timeLabels = { "-12", "-10", "-8", "-6", "-4", "-2", "Now" };
+            // Six labels spaced evenly under the last eleven bars mark every second period, from
+            // -10 up to the current one.
+            string[] timeLabels = { "-10", "-8", "-6", "-4", "-2", "Now" };
             foreach (string label in timeLabels) {
                 Label lbl = new Label(label);
                 lbl.style.color = new Color(0.6f, 0.6f, 0.6f);

@@ -76,6 +76,8 @@ namespace Calrero.FlowMeter.Ui {
 
         private void OnMouseEnter(MouseEnterEvent evt) {
             IsMouseOver = true;
+            // Coming back after the fade has begun brings the panel back to full opacity.
+            style.opacity = 1f;
         }
 
         private void OnMouseLeave(MouseLeaveEvent evt) {
