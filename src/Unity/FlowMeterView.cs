@@ -25,7 +25,7 @@ namespace Calrero.Unity
         /// </summary>
         public void Initialize(FlowMeterEntity entity)
         {
-            base.Initialize(entity as Mafi.Core.Entities.Static.ILayoutEntity);
+            base.Initialize(entity);
             _entity = entity;
             
             // --- Dynamické hledání komponent podle jména ---

@@ -68,7 +68,7 @@ namespace Calrero.FlowMeter.Ui
             }
 
             AddPanelWithHeader(
-                new Column((4).pt())
+                new Column(4.pt())
                     .Add(statsLabel)
                     .Add(_listContainer)
             )
@@ -195,7 +195,7 @@ namespace Calrero.FlowMeter.Ui
 							.Add(iconCtrl)
 							.Add(mainRow);
 
-						_rows[i] = new PanelRow((6).pt());
+						_rows[i] = new PanelRow(6.pt());
 						_rows[i].AlignSelfStretch();
 						_rows[i].Add(rowContainer);
 

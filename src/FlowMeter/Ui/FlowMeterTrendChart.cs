@@ -52,7 +52,7 @@ namespace Calrero.FlowMeter.Ui {
             _hoverLabel.style.top = 0;
             _hoverLabel.style.opacity = 0f;
             // Opacity changes on the hover label fade over 100 ms rather than switching at once.
-            _hoverLabel.style.transitionProperty = new List<StylePropertyName> { (StylePropertyName)"opacity" };
+            _hoverLabel.style.transitionProperty = new List<StylePropertyName> { "opacity" };
             _hoverLabel.style.transitionDuration = new List<TimeValue> { new TimeValue(100f, TimeUnit.Millisecond) };
 
             titleRow.Add(_titleLabel);

@@ -17,7 +17,7 @@ namespace Calrero.FlowMeter.Ui {
             // Outer container of the floating widget with smooth fade-in/out
             style.opacity = 0f;
             // The 150 ms opacity transition matches the 150 ms wait before the panel is hidden.
-            style.transitionProperty = new List<StylePropertyName> { (StylePropertyName)"opacity" };
+            style.transitionProperty = new List<StylePropertyName> { "opacity" };
             style.transitionDuration = new List<TimeValue> { new TimeValue(150f, TimeUnit.Millisecond) };
 
             style.position = Position.Absolute;
