@@ -162,7 +162,6 @@ namespace Calrero.FlowMeter.Ui
 						
 						// product
 						UiComponent iconCtrl;
-						Label titleLabel = null;
 						if (slot.Product != null) {
 							iconCtrl = new Icon(slot.Product.IconPath)
 								.NoTint()
@@ -170,12 +169,10 @@ namespace Calrero.FlowMeter.Ui
 								.MarginRight(7.pt())
 								.MarginLeft(4.pt());
 						} else {
-							titleLabel = new Label()
+							iconCtrl = new Label()
 								.Width(60.px())
 								.MarginLeft(4.pt())
 								.Value("Overall".AsLoc());
-
-							iconCtrl = titleLabel;
 						}
 
                         var mainRow = new Row();
