@@ -11,7 +11,7 @@ namespace Calrero.FlowMeter
     /// </summary>
     public class FlowMeterEntity : LayoutEntity, IEntityWithSimUpdate, IProductReceiver
     {
-        private const int SLOTS = 17;
+        public const int SLOTS = 17;
         private const int TICKS_PER_UI_UPDATE = 10;
 
         private readonly FlowMeterThroughput[] m_slots = new FlowMeterThroughput[SLOTS];

@@ -132,8 +132,7 @@ namespace Calrero.FlowMeter.Ui
 				// If only 1 product is tracked, the split row is redundant with the Total row
 				int startIndex = (validSlots == 1) ? 1 : 0;
 
-				// Indexes into arrays of fixed length 17, so data holding more than 17 slots would
-				// run out of bounds.
+				// The row arrays hold one entry for each of the meter's slots.
 				for (int i = startIndex; i < data.Length; i++) {
 					var slot = data[i];
 					if (slot == null) continue;
@@ -292,11 +291,11 @@ namespace Calrero.FlowMeter.Ui
 			});
 		}
 
-		private readonly PanelRow[] _rows = new PanelRow[17];
-		private readonly string[] _renderedProductIds = new string[17];
-		private readonly Label[] _monthlyLabels = new Label[17];
-        private readonly Label[] _annualLabels = new Label[17];
-		private readonly Label[] _totalLabels = new Label[17];
+		private readonly PanelRow[] _rows = new PanelRow[FlowMeterEntity.SLOTS];
+		private readonly string[] _renderedProductIds = new string[FlowMeterEntity.SLOTS];
+		private readonly Label[] _monthlyLabels = new Label[FlowMeterEntity.SLOTS];
+        private readonly Label[] _annualLabels = new Label[FlowMeterEntity.SLOTS];
+		private readonly Label[] _totalLabels = new Label[FlowMeterEntity.SLOTS];
 
 		private readonly FlowMeterTrendWidget _floatingWidget;
 		private string _hoveredProductId = null;
